@@ -1,0 +1,115 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using Xunit;
+
+namespace BSControl.Tests
+{
+    public class SettingsTests
+    {
+        private static Thread Main(string cfg)
+        {
+            var dir = Path.Combine(Path.GetTempPath(), "bsc-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            Directory.SetCurrentDirectory(dir);
+            if (cfg != null)
+            {
+                File.WriteAllText(Constants.cfgPath, cfg);
+            }
+            var main = typeof(Form1).Assembly.GetType("BSControl.Program").GetMethod("Main", BindingFlags.Static | BindingFlags.NonPublic);
+            var thread = new Thread(() => main.Invoke(null, null));
+            thread.SetApartmentState(ApartmentState.STA);
+            thread.IsBackground = true;
+            thread.Start();
+            return thread;
+        }
+
+        private static T Window<T>() where T : Form
+        {
+            T form = null;
+            Ui.Until(() => (form = Application.OpenForms.OfType<T>().FirstOrDefault(f => f.IsHandleCreated)) != null, 20);
+            return form;
+        }
+
+        private static void Set(Form form, string box, string text)
+        {
+            form.Invoke(new Action(() => Ui.Get<TextBox>(form, box).Text = text));
+        }
+
+        [Fact]
+        public void FirstRunOkWritesEncryptedSettingsAndOpensMainWindow()
+        {
+            var main = Main(null);
+            var dialog = Window<환경설정>();
+            Set(dialog, "서버아이피박스", Ui.BioStar);
+            Set(dialog, "서버접속아이디박스", "admin");
+            Set(dialog, "서버접속비번박스", "admin123");
+            Set(dialog, "DB접속아이디박스", "sa");
+            Set(dialog, "DB접속비번박스", "dbpass");
+            Set(dialog, "디바이스리스트박스", "1, 1, 10.0.0.1, 0\r\n2, 2, 10.0.0.2, 1");
+            dialog.Invoke(new Action(() => Ui.Get<ComboBox>(dialog, "프로그램종류콤보").SelectedIndex = 1));
+            dialog.Invoke(new Action(Ui.Get<Button>(dialog, "확인버튼").PerformClick));
+
+            var form = Window<Form1>();
+            var lines = File.ReadAllLines(Constants.cfgPath).ToDictionary(l => l.Split('=')[0].Trim(), l => l.Split(new[] { '=' }, 2)[1].Trim());
+            var des = new DES(Constants.DES_KEY);
+            Assert.NotEqual("admin123", lines["서버접속비번"]);
+            Assert.Equal("admin123", des.result(DES.DesType.Decrypt, lines["서버접속비번"]));
+            Assert.Equal("dbpass", des.result(DES.DesType.Decrypt, lines["KIOSK디비접속비번"]));
+            Assert.Equal("1,1,10.0.0.1,0|2,2,10.0.0.2,1", lines["디바이스리스트"].Replace(" ", ""));
+            Assert.Equal("1", lines["프로그램종류"]);
+
+            Ui.Until(() => Ui.Get<Button>(form, "button1").Enabled, 20);
+            Thread.Sleep(2000);
+            form.Invoke(new Action(form.Close));
+            Assert.True(main.Join(10000));
+        }
+
+        [Fact]
+        public void FirstRunCancelEndsWithoutSettings()
+        {
+            var main = Main(null);
+            var dialog = Window<환경설정>();
+            dialog.Invoke(new Action(Ui.Get<Button>(dialog, "취소버튼").PerformClick));
+            Assert.True(main.Join(10000));
+            Assert.False(File.Exists(Constants.cfgPath));
+            Assert.Empty(Application.OpenForms.OfType<Form1>());
+        }
+
+        [Fact]
+        public void SavedSettingsAreDecryptedAndParsed()
+        {
+            var des = new DES(Constants.DES_KEY);
+            var main = Main(string.Join("\n",
+                "매장코드 = 0002",
+                "서버아이피 = " + Ui.BioStar,
+                "서버접속아이디 = " + des.result(DES.DesType.Encrypt, "admin"),
+                "서버접속비번 = " + des.result(DES.DesType.Encrypt, "admin123"),
+                "KIOSK서버아이피 = 127.0.0.1",
+                "KIOSK디비명 = kiosk",
+                "KIOSK디비서버아이피 = 127.0.0.1",
+                "KIOSK디비접속아이디 = " + des.result(DES.DesType.Encrypt, "sa"),
+                "KIOSK디비접속비번 = " + des.result(DES.DesType.Encrypt, "pw"),
+                "프로그램종류 = 1",
+                "페이스등록디바이스 = 1",
+                "디바이스리스트 = 1,3,10.0.0.1,0|2,4,10.0.0.2,2"));
+            var form = Window<Form1>();
+            var s = 환경설정변수.getInstance();
+            Assert.Equal("0002", s.매장코드);
+            Assert.Equal("admin123", s.서버접속비번);
+            Assert.Equal("pw", s.KIOSK디비접속비번);
+            Assert.Equal(new[] { "1", "2" }, s.디바이스리스트);
+            Assert.Equal(new[] { "3", "4" }, s.게이트리스트);
+            Assert.Equal(new[] { "10.0.0.1", "10.0.0.2" }, s.릴레이리스트);
+            Assert.Equal(new[] { "0", "2" }, s.남녀리스트);
+
+            Ui.Until(() => Ui.Get<Button>(form, "button1").Enabled, 20);
+            Thread.Sleep(2000);
+            form.Invoke(new Action(form.Close));
+            Assert.True(main.Join(10000));
+        }
+    }
+}
