@@ -1,6 +1,7 @@
 using System.Linq;
 using System.Net.Http;
 using System.Text;
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
 namespace BSControl.Tests
@@ -18,8 +19,13 @@ namespace BSControl.Tests
 
         public static JObject User(string id)
         {
-            var users = JObject.Parse(Client().GetStringAsync("https://" + Ui.BioStar + "/api/users").Result);
-            return users["UserCollection"]["rows"].Cast<JObject>().FirstOrDefault(u => (string)u["user_id"] == id);
+            return Users().FirstOrDefault(u => (string)u["user_id"] == id);
+        }
+
+        private static JObject[] Users()
+        {
+            var users = JsonConvert.DeserializeObject<JObject>(Client().GetStringAsync("https://" + Ui.BioStar + "/api/users").Result, new JsonSerializerSettings { DateParseHandling = DateParseHandling.None });
+            return users["UserCollection"]["rows"].Cast<JObject>().ToArray();
         }
 
         public static void AddUser(string id, string name, string phone)
@@ -34,9 +40,13 @@ namespace BSControl.Tests
             return db;
         }
 
-        /// <summary>Empties 바이오인증 and adds the rows given as (id, phone, 인증구분).</summary>
+        /// <summary>Removes the server's users, empties 바이오인증 and adds the rows given as (id, phone, 인증구분).</summary>
         public static MssqlCon Table(params (int id, string phone, string kind)[] rows)
         {
+            foreach (var user in Users())
+            {
+                Client().DeleteAsync("https://" + Ui.BioStar + "/api/users?id=" + user["user_id"] + "&group_id=1").Wait();
+            }
             var db = Db();
             db.executeQuery("DELETE FROM 바이오인증", true);
             foreach (var row in rows)
