@@ -124,9 +124,16 @@ namespace message
             }
         }
 
+        // 받을 창이 없으면 (닫혔거나 키오스크 모드에서 숨겨져 핸들이 없을 때) 그 알림은 버린다
         private void Pass(string type, string data)
         {
-            DataPassEvent?.Invoke(type, data);
+            try
+            {
+                DataPassEvent?.Invoke(type, data);
+            }
+            catch (InvalidOperationException)
+            {
+            }
         }
     }
 }

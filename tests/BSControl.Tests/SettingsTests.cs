@@ -10,8 +10,11 @@ namespace BSControl.Tests
 {
     public class SettingsTests
     {
+        private static Form[] before;
+
         private static Thread Main(string cfg)
         {
+            before = Application.OpenForms.Cast<Form>().ToArray();
             var dir = Path.Combine(Path.GetTempPath(), "bsc-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dir);
             Directory.SetCurrentDirectory(dir);
@@ -30,7 +33,7 @@ namespace BSControl.Tests
         private static T Window<T>() where T : Form
         {
             T form = null;
-            Ui.Until(() => (form = Application.OpenForms.OfType<T>().FirstOrDefault(f => f.IsHandleCreated)) != null, 20);
+            Ui.Until(() => (form = Application.OpenForms.OfType<T>().FirstOrDefault(f => f.IsHandleCreated && !before.Contains(f))) != null, 20);
             return form;
         }
 

@@ -36,14 +36,38 @@ namespace BSControl.Tests
             s.페이스등록디바이스 = "1";
         }
 
-        /// <summary>Starts a UI thread, runs start on it, then its message loop until every window closes.</summary>
-        public static Thread Run(Action start)
+        private static Control ui;
+
+        /// <summary>Runs start on the one UI thread of the tests, whose message loop goes on between tests.</summary>
+        public static void Run(Action start)
         {
-            var thread = new Thread(() => { Application.ThreadException += (s, e) => Console.WriteLine(e.Exception); start(); Application.Run(); });
-            thread.SetApartmentState(ApartmentState.STA);
-            thread.IsBackground = true;
-            thread.Start();
-            return thread;
+            if (ui == null)
+            {
+                var ready = new ManualResetEventSlim();
+                var thread = new Thread(() =>
+                {
+                    Application.ThreadException += (s, e) => Console.WriteLine(e.Exception);
+                    ui = new Control();
+                    ui.CreateControl();
+                    ready.Set();
+                    while (true)
+                    {
+                        try
+                        {
+                            Application.Run();
+                        }
+                        catch (Exception e)
+                        {
+                            Console.WriteLine(e);
+                        }
+                    }
+                });
+                thread.SetApartmentState(ApartmentState.STA);
+                thread.IsBackground = true;
+                thread.Start();
+                ready.Wait();
+            }
+            ui.Invoke(start);
         }
 
         /// <summary>Opens the main window as Program.Main does and waits until it is loaded.</summary>
@@ -66,7 +90,9 @@ namespace BSControl.Tests
 
         public static void Close(Form form)
         {
-            form.Invoke(new Action(() => { form.Close(); Application.ExitThread(); }));
+            form.Invoke(new Action(form.Close));
+            // the kiosk reconnect timer outlives the window; the program ends with it, a test goes on
+            Get<System.Timers.Timer>(form, "timer1").Stop();
         }
 
         public static T Get<T>(object target, string name)

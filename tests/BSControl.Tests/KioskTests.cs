@@ -1,0 +1,103 @@
+using System;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Windows.Forms;
+using Xunit;
+
+namespace BSControl.Tests
+{
+    /// <summary>The kiosk program's side: a TCP server on 4501 that the agent connects to.</summary>
+    public class KioskTests
+    {
+        private static string Ask(TcpClient kiosk, string command)
+        {
+            var stream = kiosk.GetStream();
+            var bytes = Encoding.UTF8.GetBytes(command + "\n");
+            stream.Write(bytes, 0, bytes.Length);
+            var answer = new byte[512];
+            stream.ReadTimeout = 20000;
+            return Encoding.UTF8.GetString(answer, 0, stream.Read(answer, 0, answer.Length));
+        }
+
+        private static readonly TcpListener listener = new TcpListener(IPAddress.Loopback, 4501);
+
+        static KioskTests()
+        {
+            listener.Start();
+        }
+
+        private static (Form1, TcpListener, TcpClient) Start()
+        {
+            Ui.Settings(kind: "0");
+            var form = Ui.Connect();
+            var accept = listener.AcceptTcpClientAsync();
+            Assert.True(accept.Wait(10000));
+            return (form, listener, accept.Result);
+        }
+
+        [Fact]
+        public void HidesToTrayAndReconnectsWhenTheKioskDrops()
+        {
+            Server.Table();
+            var (form, listener, kiosk) = Start();
+            Assert.False(form.Visible);
+            Assert.False(form.ShowInTaskbar);
+
+            kiosk.Close();
+            var again = listener.AcceptTcpClientAsync();
+            Assert.True(again.Wait(10000));
+            Assert.Equal("X|NOK|메시지 파싱 실패", Ask(again.Result, "X"));
+            again.Result.Close();
+            Ui.Close(form);
+        }
+
+        [Fact]
+        public void KioskCommandsAreCarriedOutAndAnswered()
+        {
+            Server.Table((1, "010-0000-0000", "1"));
+            var (form, listener, kiosk) = Start();
+
+            Assert.Equal("회원등록|OK|010-1111-1111", Ask(kiosk, "회원등록|1|지문회원|010-1111-1111"));
+            Assert.NotNull(Server.User("2")["fingerprint_templates"]);
+            Assert.Equal("회원등록|OK|010-2222-2222", Ask(kiosk, "회원등록|2|얼굴회원|010-2222-2222"));
+            Assert.NotNull(Server.User("3")["credentials"]);
+            Assert.Equal(1, Server.Db().getCount("바이오인증", "아이디 = 3 AND 인증구분 = '2' AND 회원휴대폰번호 = '010-2222-2222'"));
+
+            Assert.Equal("기한연장|OK|010-1111-1111", Ask(kiosk, "기한연장|1|010-1111-1111|2032-03-04 05:06:07"));
+            Assert.Equal("2032-03-04T05:06:07.00Z", (string)Server.User("2")["expiry_datetime"]);
+
+            Assert.Equal("바이오인증변경|OK|010-2222-2222", Ask(kiosk, "바이오인증변경|2|010-2222-2222"));
+
+            Assert.Equal("회원삭제|OK|010-1111-1111", Ask(kiosk, "회원삭제|1|010-1111-1111"));
+            Assert.Null(Server.User("2"));
+            Assert.Equal(0, Server.Db().getCount("바이오인증", "아이디 = 2"));
+
+            환경설정변수.getInstance().페이스등록디바이스 = "99";
+            Assert.Equal("회원등록|NOK|페이스 등록 실패", Ask(kiosk, "회원등록|2|실패회원|010-3333-3333"));
+            Assert.Equal("뭐지|NOK|메시지 파싱 실패", Ask(kiosk, "뭐지|1"));
+
+            kiosk.Close();
+            Ui.Close(form);
+        }
+
+        [Fact]
+        public void TrayShowsTheWindowAndExitCloses()
+        {
+            Server.Table();
+            var (form, listener, kiosk) = Start();
+            var show = Ui.Get<ToolStripMenuItem>(form, "showToolStripMenuItem");
+            form.Invoke(new Action(show.PerformClick));
+            Assert.True(form.Visible);
+            Assert.Equal(FormWindowState.Normal, form.WindowState);
+
+            Ui.Call(form, "Tray_Icon_MouseDoubleClick", null, new MouseEventArgs(MouseButtons.Left, 2, 0, 0, 0));
+            Assert.True(form.Visible);
+
+            form.Invoke(new Action(Ui.Get<ToolStripMenuItem>(form, "exitToolStripMenuItem").PerformClick));
+            Ui.Until(() => form.IsDisposed);
+            Ui.Get<System.Timers.Timer>(form, "timer1").Stop();
+            kiosk.Close();
+        }
+    }
+}
