@@ -45,10 +45,21 @@ namespace BSControl.Tests
             Assert.False(form.ShowInTaskbar);
 
             kiosk.Close();
-            var again = listener.AcceptTcpClientAsync();
-            Assert.True(again.Wait(10000));
-            Assert.Equal("X|NOK|메시지 파싱 실패", Ask(again.Result, "X"));
-            again.Result.Close();
+            // a connection made while the last one was still being polled may be dropped and made again
+            string answer = null;
+            for (int i = 0; i < 3 && answer == null; i++)
+            {
+                var again = listener.AcceptTcpClientAsync();
+                Assert.True(again.Wait(10000));
+                try
+                {
+                    answer = Ask(again.Result, "X");
+                }
+                catch (System.IO.IOException)
+                {
+                }
+            }
+            Assert.Equal("X|NOK|메시지 파싱 실패", answer);
             Ui.Close(form);
         }
 

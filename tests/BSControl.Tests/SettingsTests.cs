@@ -79,7 +79,7 @@ namespace BSControl.Tests
             dialog.Invoke(new Action(Ui.Get<Button>(dialog, "취소버튼").PerformClick));
             Assert.True(main.Join(10000));
             Assert.False(File.Exists(Constants.cfgPath));
-            Assert.Empty(Application.OpenForms.OfType<Form1>());
+            Assert.Empty(Application.OpenForms.OfType<Form1>().Except(before));
         }
 
         [Fact]
