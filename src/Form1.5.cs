@@ -18,6 +18,20 @@ namespace BSControl
         public static Color colorLightYellow = Color.FromArgb(255, 255, 224);
         public static Color colorLightGreen = Color.FromArgb(204, 255, 204);
 
+        // Mono는 Load 중에 ShowInTaskbar가 바뀌면 핸들을 다시 만들면서 Load를 한 번 더 부른다 (키오스크 모드).
+        // Windows처럼 Load는 한 번만 처리한다.
+        private bool loaded;
+
+        protected override void OnLoad(System.EventArgs e)
+        {
+            if (loaded)
+            {
+                return;
+            }
+            loaded = true;
+            base.OnLoad(e);
+        }
+
         private void InitializeComponent()
         {
             this.components = new System.ComponentModel.Container();

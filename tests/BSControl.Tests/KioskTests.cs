@@ -27,12 +27,28 @@ namespace BSControl.Tests
             listener.Start();
         }
 
+        /// <summary>Starts the program as the start command does, with 프로그램종류 0 saved, and takes its connection.</summary>
         private static (Form1, TcpListener, TcpClient) Start()
         {
-            Ui.Settings(kind: "0");
-            var form = Ui.Connect();
+            var des = new DES(Constants.DES_KEY);
+            Ui.Main(string.Join("\n",
+                "매장코드 = 0001",
+                "서버아이피 = " + Ui.BioStar,
+                "서버접속아이디 = " + des.result(DES.DesType.Encrypt, "admin"),
+                "서버접속비번 = " + des.result(DES.DesType.Encrypt, "admin123"),
+                "KIOSK서버아이피 = 127.0.0.1",
+                "KIOSK디비명 = kiosk",
+                "KIOSK디비서버아이피 = 127.0.0.1",
+                "KIOSK디비접속아이디 = " + des.result(DES.DesType.Encrypt, "sa"),
+                "KIOSK디비접속비번 = " + des.result(DES.DesType.Encrypt, "sa"),
+                "프로그램종류 = 0",
+                "페이스등록디바이스 = 1",
+                "디바이스리스트 = "));
+            var form = Ui.Window<Form1>();
             var accept = listener.AcceptTcpClientAsync();
             Assert.True(accept.Wait(10000));
+            Ui.Until(() => Ui.Get<Button>(form, "button1").Enabled, 20);
+            System.Threading.Thread.Sleep(2000);
             return (form, listener, accept.Result);
         }
 
@@ -43,6 +59,7 @@ namespace BSControl.Tests
             var (form, listener, kiosk) = Start();
             Assert.False(form.Visible);
             Assert.False(form.ShowInTaskbar);
+            Assert.False(listener.Pending());
 
             kiosk.Close();
             // a connection made while the last one was still being polled may be dropped and made again

@@ -10,33 +10,6 @@ namespace BSControl.Tests
 {
     public class SettingsTests
     {
-        private static Form[] before;
-
-        private static Thread Main(string cfg)
-        {
-            before = Application.OpenForms.Cast<Form>().ToArray();
-            var dir = Path.Combine(Path.GetTempPath(), "bsc-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(dir);
-            Directory.SetCurrentDirectory(dir);
-            if (cfg != null)
-            {
-                File.WriteAllText(Constants.cfgPath, cfg);
-            }
-            var main = typeof(Form1).Assembly.GetType("BSControl.Program").GetMethod("Main", BindingFlags.Static | BindingFlags.NonPublic);
-            var thread = new Thread(() => main.Invoke(null, null));
-            thread.SetApartmentState(ApartmentState.STA);
-            thread.IsBackground = true;
-            thread.Start();
-            return thread;
-        }
-
-        private static T Window<T>() where T : Form
-        {
-            T form = null;
-            Ui.Until(() => (form = Application.OpenForms.OfType<T>().FirstOrDefault(f => f.IsHandleCreated && !before.Contains(f))) != null, 20);
-            return form;
-        }
-
         private static void Set(Form form, string box, string text)
         {
             form.Invoke(new Action(() => Ui.Get<TextBox>(form, box).Text = text));
@@ -45,8 +18,8 @@ namespace BSControl.Tests
         [Fact]
         public void FirstRunOkWritesEncryptedSettingsAndOpensMainWindow()
         {
-            var main = Main(null);
-            var dialog = Window<환경설정>();
+            var main = Ui.Main(null);
+            var dialog = Ui.Window<환경설정>();
             Set(dialog, "서버아이피박스", Ui.BioStar);
             Set(dialog, "서버접속아이디박스", "admin");
             Set(dialog, "서버접속비번박스", "admin123");
@@ -56,7 +29,7 @@ namespace BSControl.Tests
             dialog.Invoke(new Action(() => Ui.Get<ComboBox>(dialog, "프로그램종류콤보").SelectedIndex = 1));
             dialog.Invoke(new Action(Ui.Get<Button>(dialog, "확인버튼").PerformClick));
 
-            var form = Window<Form1>();
+            var form = Ui.Window<Form1>();
             var lines = File.ReadAllLines(Constants.cfgPath).ToDictionary(l => l.Split('=')[0].Trim(), l => l.Split(new[] { '=' }, 2)[1].Trim());
             var des = new DES(Constants.DES_KEY);
             Assert.NotEqual("admin123", lines["서버접속비번"]);
@@ -74,19 +47,19 @@ namespace BSControl.Tests
         [Fact]
         public void FirstRunCancelEndsWithoutSettings()
         {
-            var main = Main(null);
-            var dialog = Window<환경설정>();
+            var main = Ui.Main(null);
+            var dialog = Ui.Window<환경설정>();
             dialog.Invoke(new Action(Ui.Get<Button>(dialog, "취소버튼").PerformClick));
             Assert.True(main.Join(10000));
             Assert.False(File.Exists(Constants.cfgPath));
-            Assert.Empty(Application.OpenForms.OfType<Form1>().Except(before));
+            Assert.Empty(Application.OpenForms.OfType<Form1>().Except(Ui.before));
         }
 
         [Fact]
         public void SavedSettingsAreDecryptedAndParsed()
         {
             var des = new DES(Constants.DES_KEY);
-            var main = Main(string.Join("\n",
+            var main = Ui.Main(string.Join("\n",
                 "매장코드 = 0002",
                 "서버아이피 = " + Ui.BioStar,
                 "서버접속아이디 = " + des.result(DES.DesType.Encrypt, "admin"),
@@ -99,7 +72,7 @@ namespace BSControl.Tests
                 "프로그램종류 = 1",
                 "페이스등록디바이스 = 1",
                 "디바이스리스트 = 1,3,10.0.0.1,0|2,4,10.0.0.2,2"));
-            var form = Window<Form1>();
+            var form = Ui.Window<Form1>();
             var s = 환경설정변수.getInstance();
             Assert.Equal("0002", s.매장코드);
             Assert.Equal("admin123", s.서버접속비번);

@@ -70,6 +70,34 @@ namespace BSControl.Tests
             ui.Invoke(start);
         }
 
+        public static Form[] before;
+
+        /// <summary>Runs Program.Main on a thread of its own, in a new folder holding the settings file given (or none).</summary>
+        public static Thread Main(string cfg)
+        {
+            before = Application.OpenForms.Cast<Form>().ToArray();
+            var dir = Path.Combine(Path.GetTempPath(), "bsc-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            Directory.SetCurrentDirectory(dir);
+            if (cfg != null)
+            {
+                File.WriteAllText(Constants.cfgPath, cfg);
+            }
+            var main = typeof(Form1).Assembly.GetType("BSControl.Program").GetMethod("Main", BindingFlags.Static | BindingFlags.NonPublic);
+            var thread = new Thread(() => main.Invoke(null, null));
+            thread.SetApartmentState(ApartmentState.STA);
+            thread.IsBackground = true;
+            thread.Start();
+            return thread;
+        }
+
+        public static T Window<T>() where T : Form
+        {
+            T form = null;
+            Ui.Until(() => (form = Application.OpenForms.OfType<T>().FirstOrDefault(f => f.IsHandleCreated && !before.Contains(f))) != null, 20);
+            return form;
+        }
+
         /// <summary>Opens the main window as Program.Main does and waits until it is loaded.</summary>
         public static Form1 Open()
         {
