@@ -21,7 +21,6 @@ namespace message
 
         private string loginId;
         private string password;
-        private iDBConn conn;
         private string sessionId;
         private ClientWebSocket webSocket;
 
@@ -29,7 +28,6 @@ namespace message
         {
             this.loginId = loginId;
             this.password = password;
-            this.conn = conn;
         }
 
         public string GetSessionID()

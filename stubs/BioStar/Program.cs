@@ -67,7 +67,7 @@ app.MapPost("/api/users", async (HttpContext context) =>
     {
         return Results.Json(new { Response = new { code = "400", message = "Invalid or duplicate user_id" } }, statusCode: 400);
     }
-    await Broadcast("USER_CREATED", id);
+    Broadcast("USER_CREATED", id);
     return Results.Json(new { Response = new { code = "0", message = "Success" } });
 });
 
@@ -85,17 +85,17 @@ app.MapPut("/api/users/{id}", async (string id, HttpContext context) =>
             user[key] = value?.DeepClone();
         }
     }
-    await Broadcast("USER_UPDATED", id);
+    Broadcast("USER_UPDATED", id);
     return Results.Json(new { Response = new { code = "0", message = "Success" } });
 });
 
-app.MapDelete("/api/users", async (string id) =>
+app.MapDelete("/api/users", (string id) =>
 {
     if (id == null || !users.TryRemove(id, out _))
     {
         return Results.Json(new { Response = new { code = "404", message = "User not found" } }, statusCode: 404);
     }
-    await Broadcast("USER_DELETED", id);
+    Broadcast("USER_DELETED", id);
     return Results.Json(new { Response = new { code = "0", message = "Success" } });
 });
 
@@ -171,7 +171,7 @@ app.Map("/wsapi", async (HttpContext context) =>
 Console.WriteLine("BioStar 2 stand-in on https://localhost:" + port);
 app.Run();
 
-async Task Broadcast(string type, string userId)
+void Broadcast(string type, string userId)
 {
     var message = Encoding.UTF8.GetBytes(new JsonObject
     {
@@ -199,7 +199,6 @@ async Task Broadcast(string type, string userId)
             }
         }
     }
-    await Task.CompletedTask;
 }
 
 static async Task<JsonNode> Body(HttpContext context)
@@ -222,7 +221,7 @@ static X509Certificate2 Certificate(string dir)
     {
         Directory.CreateDirectory(dir);
         using var caKey = RSA.Create(2048);
-        var caRequest = new CertificateRequest("CN=BioStar stand-in CA", caKey, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
+        var caRequest = new CertificateRequest("CN=BioStar stand-in CA " + Guid.NewGuid().ToString("N"), caKey, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
         caRequest.CertificateExtensions.Add(new X509BasicConstraintsExtension(true, false, 0, true));
         caRequest.CertificateExtensions.Add(new X509KeyUsageExtension(X509KeyUsageFlags.KeyCertSign | X509KeyUsageFlags.CrlSign, true));
         caRequest.CertificateExtensions.Add(new X509SubjectKeyIdentifierExtension(caRequest.PublicKey, false));

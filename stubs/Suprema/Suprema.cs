@@ -22,11 +22,8 @@ namespace Suprema
 
     public class UFScannerManager
     {
-        private readonly ISynchronizeInvoke owner;
-
         public UFScannerManager(ISynchronizeInvoke owner)
         {
-            this.owner = owner;
         }
 
         public event EventHandler<UFScannerManagerScannerEventArgs> ScannerEvent;

@@ -30,20 +30,7 @@ namespace BSControl.Tests
         /// <summary>Starts the program as the start command does, with 프로그램종류 0 saved, and takes its connection.</summary>
         private static (Form1, TcpListener, TcpClient) Start()
         {
-            var des = new DES(Constants.DES_KEY);
-            Ui.Main(string.Join("\n",
-                "매장코드 = 0001",
-                "서버아이피 = " + Ui.BioStar,
-                "서버접속아이디 = " + des.result(DES.DesType.Encrypt, "admin"),
-                "서버접속비번 = " + des.result(DES.DesType.Encrypt, "admin123"),
-                "KIOSK서버아이피 = 127.0.0.1",
-                "KIOSK디비명 = kiosk",
-                "KIOSK디비서버아이피 = 127.0.0.1",
-                "KIOSK디비접속아이디 = " + des.result(DES.DesType.Encrypt, "sa"),
-                "KIOSK디비접속비번 = " + des.result(DES.DesType.Encrypt, "sa"),
-                "프로그램종류 = 0",
-                "페이스등록디바이스 = 1",
-                "디바이스리스트 = "));
+            Ui.Main(Ui.SettingsFile("0", "0001", ""));
             var form = Ui.Window<Form1>();
             var accept = listener.AcceptTcpClientAsync();
             Assert.True(accept.Wait(10000));

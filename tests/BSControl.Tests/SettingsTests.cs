@@ -58,20 +58,7 @@ namespace BSControl.Tests
         [Fact]
         public void SavedSettingsAreDecryptedAndParsed()
         {
-            var des = new DES(Constants.DES_KEY);
-            var main = Ui.Main(string.Join("\n",
-                "매장코드 = 0002",
-                "서버아이피 = " + Ui.BioStar,
-                "서버접속아이디 = " + des.result(DES.DesType.Encrypt, "admin"),
-                "서버접속비번 = " + des.result(DES.DesType.Encrypt, "admin123"),
-                "KIOSK서버아이피 = 127.0.0.1",
-                "KIOSK디비명 = kiosk",
-                "KIOSK디비서버아이피 = 127.0.0.1",
-                "KIOSK디비접속아이디 = " + des.result(DES.DesType.Encrypt, "sa"),
-                "KIOSK디비접속비번 = " + des.result(DES.DesType.Encrypt, "pw"),
-                "프로그램종류 = 1",
-                "페이스등록디바이스 = 1",
-                "디바이스리스트 = 1,3,10.0.0.1,0|2,4,10.0.0.2,2"));
+            var main = Ui.Main(Ui.SettingsFile("1", "0002", "1,3,10.0.0.1,0|2,4,10.0.0.2,2"));
             var form = Ui.Window<Form1>();
             var s = 환경설정변수.getInstance();
             Assert.Equal("0002", s.매장코드);

@@ -72,6 +72,25 @@ namespace BSControl.Tests
 
         public static Form[] before;
 
+        /// <summary>A saved settings file as 환경설정 writes it: logins DES-encrypted (DB login sa / pw).</summary>
+        public static string SettingsFile(string kind, string shop, string devices)
+        {
+            var des = new DES(Constants.DES_KEY);
+            return string.Join("\n",
+                "매장코드 = " + shop,
+                "서버아이피 = " + BioStar,
+                "서버접속아이디 = " + des.result(DES.DesType.Encrypt, "admin"),
+                "서버접속비번 = " + des.result(DES.DesType.Encrypt, "admin123"),
+                "KIOSK서버아이피 = 127.0.0.1",
+                "KIOSK디비명 = kiosk",
+                "KIOSK디비서버아이피 = 127.0.0.1",
+                "KIOSK디비접속아이디 = " + des.result(DES.DesType.Encrypt, "sa"),
+                "KIOSK디비접속비번 = " + des.result(DES.DesType.Encrypt, "pw"),
+                "프로그램종류 = " + kind,
+                "페이스등록디바이스 = 1",
+                "디바이스리스트 = " + devices);
+        }
+
         /// <summary>Runs Program.Main on a thread of its own, in a new folder holding the settings file given (or none).</summary>
         public static Thread Main(string cfg)
         {
