@@ -171,7 +171,7 @@ namespace BSControl
             this.groupBox1.Controls.Add(this.button4);
             this.groupBox1.Location = new Point(10, 10);
             this.groupBox1.Name = "groupBox1";
-            this.groupBox1.Size = new Size(270, 200);
+            this.groupBox1.Size = new Size(275, 200);
             this.groupBox1.TabIndex = 0;
             this.groupBox1.TabStop = false;
             this.groupBox1.Text = "회원 등록";
@@ -206,10 +206,10 @@ namespace BSControl
             this.만료일피커.TabIndex = 2;
             this.만료시피커.CustomFormat = "HH:mm:ss";
             this.만료시피커.Format = DateTimePickerFormat.Custom;
-            this.만료시피커.Location = new Point(190, 84);
+            this.만료시피커.Location = new Point(188, 84);
             this.만료시피커.Name = "만료시피커";
             this.만료시피커.ShowUpDown = true;
-            this.만료시피커.Size = new Size(65, 21);
+            this.만료시피커.Size = new Size(77, 21);
             this.만료시피커.TabIndex = 3;
             this.comboBox1.DropDownStyle = ComboBoxStyle.DropDownList;
             this.comboBox1.Items.AddRange(new object[] { "지문", "얼굴" });
@@ -238,7 +238,7 @@ namespace BSControl
             this.groupBox2.Controls.Add(this.button5);
             this.groupBox2.Location = new Point(10, 220);
             this.groupBox2.Name = "groupBox2";
-            this.groupBox2.Size = new Size(270, 230);
+            this.groupBox2.Size = new Size(275, 230);
             this.groupBox2.TabIndex = 1;
             this.groupBox2.TabStop = false;
             this.groupBox2.Text = "선택된 회원";
@@ -265,10 +265,10 @@ namespace BSControl
             this.수정만료일피커.Size = new Size(95, 21);
             this.수정만료시피커.CustomFormat = "HH:mm:ss";
             this.수정만료시피커.Format = DateTimePickerFormat.Custom;
-            this.수정만료시피커.Location = new Point(190, 84);
+            this.수정만료시피커.Location = new Point(188, 84);
             this.수정만료시피커.Name = "수정만료시피커";
             this.수정만료시피커.ShowUpDown = true;
-            this.수정만료시피커.Size = new Size(65, 21);
+            this.수정만료시피커.Size = new Size(77, 21);
             this.button6.Enabled = false;
             this.button6.Location = new Point(90, 114);
             this.button6.Name = "button6";
