@@ -28,7 +28,7 @@ namespace BSControl.Tests
         }
 
         /// <summary>Starts the program as the start command does, with 프로그램종류 0 saved, and takes its connection.</summary>
-        private static (Form1, TcpListener, TcpClient) Start()
+        private static (Form1, TcpClient) Start()
         {
             Ui.Main(Ui.SettingsFile("0", "0001", ""));
             var form = Ui.Window<Form1>();
@@ -36,14 +36,14 @@ namespace BSControl.Tests
             Assert.True(accept.Wait(10000));
             Ui.Until(() => Ui.Get<Button>(form, "button1").Enabled, 20);
             System.Threading.Thread.Sleep(2000);
-            return (form, listener, accept.Result);
+            return (form, accept.Result);
         }
 
         [Fact]
         public void HidesToTrayAndReconnectsWhenTheKioskDrops()
         {
             Server.Table();
-            var (form, listener, kiosk) = Start();
+            var (form, kiosk) = Start();
             Assert.False(form.Visible);
             Assert.False(form.ShowInTaskbar);
             Assert.False(listener.Pending());
@@ -71,7 +71,7 @@ namespace BSControl.Tests
         public void KioskCommandsAreCarriedOutAndAnswered()
         {
             Server.Table((1, "010-0000-0000", "1"));
-            var (form, listener, kiosk) = Start();
+            var (form, kiosk) = Start();
 
             Assert.Equal("회원등록|OK|010-1111-1111", Ask(kiosk, "회원등록|1|지문회원|010-1111-1111"));
             Assert.NotNull(Server.User("2")["fingerprint_templates"]);
@@ -100,7 +100,7 @@ namespace BSControl.Tests
         public void TrayShowsTheWindowAndExitCloses()
         {
             Server.Table();
-            var (form, listener, kiosk) = Start();
+            var (form, kiosk) = Start();
             var show = Ui.Get<ToolStripMenuItem>(form, "showToolStripMenuItem");
             form.Invoke(new Action(show.PerformClick));
             Assert.True(form.Visible);

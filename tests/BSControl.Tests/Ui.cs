@@ -20,19 +20,19 @@ namespace BSControl.Tests
         public static readonly string BioStar = "localhost:" + (Environment.GetEnvironmentVariable("BIOSTAR_PORT") ?? "8443");
         private const BindingFlags Any = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
 
-        public static void Settings(string kind = "1", string password = "admin123", string kioskIp = "127.0.0.1")
+        public static void Settings(string password = "admin123")
         {
             var s = 환경설정변수.getInstance();
             s.매장코드 = "0001";
             s.서버아이피 = BioStar;
             s.서버접속아이디 = "admin";
             s.서버접속비번 = password;
-            s.KIOSK서버아이피 = kioskIp;
+            s.KIOSK서버아이피 = "127.0.0.1";
             s.KIOSK디비명 = "kiosk";
             s.KIOSK디비서버아이피 = "127.0.0.1";
             s.KIOSK디비접속아이디 = "sa";
             s.KIOSK디비접속비번 = "sa";
-            s.프로그램종류 = kind;
+            s.프로그램종류 = "1";
             s.페이스등록디바이스 = "1";
         }
 
