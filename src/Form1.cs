@@ -176,7 +176,8 @@ namespace BSControl
             // overlap the next 1000 ms tick. It is re-enabled at the end, so an exception thrown
             // here leaves the timer stopped.
             timer1.Enabled = false;
-            bConnected = 환경설정변수.getInstance().mTcpClient.Connected;
+            // A failed read's catch clears bConnected, and the client's Connected does not set it back.
+            bConnected &= 환경설정변수.getInstance().mTcpClient.Connected;
             // Reconnect whenever the client reports disconnected, or a 1 ms read poll finds the
             // socket readable with no bytes, which is how a peer's graceful close shows up. The
             // bConnecting check stops a second BeginConnect while one is still pending.
@@ -358,7 +359,7 @@ namespace BSControl
                     case "기한연장":
                         // The member is found by phone number, store code and biometric type
                         // together. If no row matches, Rows[0] throws, the outer catch clears
-                        // bConnected, and no reply is sent.
+                        // bConnected, no reply is sent, and the timer connects again.
                         dataTable = m_Conn.getData("select * from 바이오인증 where 회원휴대폰번호 = '" + EscapeSql(args[2]) + "' AND 매장코드 = '" + EscapeSql(환경설정변수.getInstance().매장코드) + "' AND 인증구분 = '" + EscapeSql(args[1]) + "'");
                         // args[3] is expected as "yyyy-MM-dd HH:mm:ss". It is rewritten as ISO
                         // form, for example "2025-06-30 23:59:59" becomes
