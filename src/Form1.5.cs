@@ -50,6 +50,8 @@ namespace BSControl
             this.button5 = new Button();
             this.button7 = new Button();
             this.Tray_Icon = new NotifyIcon(this.components);
+            // Mono는 컨테이너에 넣지 않는다: Dispose에서 빠지면 종료 때 종료자가 죽는다
+            this.components.Add(this.Tray_Icon);
             this.Context_TrayIcon = new ContextMenuStrip(this.components);
             this.showToolStripMenuItem = new ToolStripMenuItem();
             this.exitToolStripMenuItem = new ToolStripMenuItem();

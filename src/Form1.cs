@@ -692,9 +692,9 @@ namespace BSControl
                 Tray_Icon.ContextMenuStrip = Context_TrayIcon;
                 // NotifyIcon only shows its strip on its own terms, so the non-public
                 // ShowContextMenu is invoked through reflection to show it right away on right
-                // click. This depends on that private method existing in the framework version in
-                // use.
-                typeof(NotifyIcon).GetMethod("ShowContextMenu", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(Tray_Icon, null);
+                // click. Where the framework has no such method (Mono), the NotifyIcon shows its own
+                // ContextMenuStrip, which the layout sets.
+                typeof(NotifyIcon).GetMethod("ShowContextMenu", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)?.Invoke(Tray_Icon, null);
             }
         }
 

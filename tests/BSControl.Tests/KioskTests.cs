@@ -123,9 +123,14 @@ namespace BSControl.Tests
 
             Ui.Call(form, "Tray_Icon_MouseDoubleClick", null, new MouseEventArgs(MouseButtons.Left, 2, 0, 0, 0));
             Assert.True(form.Visible);
+            // a right click leaves the menu to the NotifyIcon where the framework has no ShowContextMenu
+            Ui.Call(form, "Tray_Icon_MouseClick", null, new MouseEventArgs(MouseButtons.Right, 1, 0, 0, 0));
 
+            bool trayDisposed = false;
+            Ui.Get<NotifyIcon>(form, "Tray_Icon").Disposed += (s, e) => trayDisposed = true;
             form.Invoke(new Action(Ui.Get<ToolStripMenuItem>(form, "exitToolStripMenuItem").PerformClick));
             Ui.Until(() => form.IsDisposed);
+            Assert.True(trayDisposed);
             Ui.Get<System.Timers.Timer>(form, "timer1").Stop();
             kiosk.Close();
         }
