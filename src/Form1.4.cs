@@ -453,7 +453,8 @@ namespace BSControl
         }
         private void 휴대폰번호박스_KeyUp(object sender, KeyEventArgs e)
         {
-            휴대폰번호박스.Text = autoHyphen(휴대폰번호박스.Text);
+            // After Backspace no hyphen is put back at the end, so the prefix digits can be deleted.
+            휴대폰번호박스.Text = e.KeyCode == Keys.Back ? autoHyphen(휴대폰번호박스.Text).TrimEnd('-') : autoHyphen(휴대폰번호박스.Text);
             // Rewriting Text moves the caret to the start, so it is put back at the end so that
             // typing continues in order.
             휴대폰번호박스.SelectionStart = 휴대폰번호박스.Text.Length;

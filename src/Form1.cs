@@ -173,25 +173,31 @@ namespace BSControl
         private void timer1_Elasped(object sender, EventArgs e)
         {
             // The timer is disabled while this handler runs so a slow poll or reconnect cannot
-            // overlap the next 1000 ms tick. It is re-enabled at the end, so an exception thrown
-            // here leaves the timer stopped.
+            // overlap the next 1000 ms tick. It is re-enabled in the finally, so an exception thrown
+            // here does not leave the timer stopped.
             timer1.Enabled = false;
-            // A failed read's catch clears bConnected, and the client's Connected does not set it back.
-            bConnected &= 환경설정변수.getInstance().mTcpClient.Connected;
-            // Reconnect whenever the client reports disconnected, or a 1 ms read poll finds the
-            // socket readable with no bytes, which is how a peer's graceful close shows up. The
-            // bConnecting check stops a second BeginConnect while one is still pending.
-            if ((!(환경설정변수.getInstance().mTcpClient.Client.Poll(1000, System.Net.Sockets.SelectMode.SelectRead) && 환경설정변수.getInstance().mTcpClient.Client.Available == 0) && 환경설정변수.getInstance().mTcpClient.Client.Connected != false) == false && !bConnecting || !bConnected)
+            try
             {
-                bConnecting = true;
-                // A closed TcpClient cannot be reconnected, so a fresh instance replaces it and is
-                // passed as the async state. onCompleteConnect then completes the same object the
-                // singleton holds.
-                환경설정변수.getInstance().mTcpClient.Close();
-                환경설정변수.getInstance().mTcpClient = new System.Net.Sockets.TcpClient();
-                환경설정변수.getInstance().mTcpClient.BeginConnect(환경설정변수.getInstance().KIOSK서버아이피, nPort, onCompleteConnect, 환경설정변수.getInstance().mTcpClient);
+                // A failed read's catch clears bConnected, and the client's Connected does not set it back.
+                bConnected &= 환경설정변수.getInstance().mTcpClient.Connected;
+                // Reconnect whenever the client reports disconnected, or a 1 ms read poll finds the
+                // socket readable with no bytes, which is how a peer's graceful close shows up. The
+                // bConnecting check stops a second BeginConnect while one is still pending.
+                if (((!(환경설정변수.getInstance().mTcpClient.Client.Poll(1000, System.Net.Sockets.SelectMode.SelectRead) && 환경설정변수.getInstance().mTcpClient.Client.Available == 0) && 환경설정변수.getInstance().mTcpClient.Client.Connected != false) == false || !bConnected) && !bConnecting)
+                {
+                    bConnecting = true;
+                    // A closed TcpClient cannot be reconnected, so a fresh instance replaces it and is
+                    // passed as the async state. onCompleteConnect then completes the same object the
+                    // singleton holds.
+                    환경설정변수.getInstance().mTcpClient.Close();
+                    환경설정변수.getInstance().mTcpClient = new System.Net.Sockets.TcpClient();
+                    환경설정변수.getInstance().mTcpClient.BeginConnect(환경설정변수.getInstance().KIOSK서버아이피, nPort, onCompleteConnect, 환경설정변수.getInstance().mTcpClient);
+                }
             }
-            timer1.Enabled = true;
+            finally
+            {
+                timer1.Enabled = true;
+            }
         }
 
         // KIOSK 통신용. 지우지 말 것 
@@ -268,155 +274,162 @@ namespace BSControl
 
                 이벤트리스트.Rows.Add(DateTime.Now.ToString("yyyy-MM-dd hh:mm:ss ") + ms.ToString() + " 바이오스타 사용자 생성 시작 자동");
 
-                switch(args[0])
+                try
                 {
-                    case "회원등록":
-                        date_time = System.DateTime.Now;
-                        ms = date_time.Millisecond;
-                        이벤트리스트.Rows.Add(DateTime.Now.ToString("yyyy-MM-dd hh:mm:ss ") + msg);
+                    switch(args[0])
+                    {
+                        case "회원등록":
+                            date_time = System.DateTime.Now;
+                            ms = date_time.Millisecond;
+                            이벤트리스트.Rows.Add(DateTime.Now.ToString("yyyy-MM-dd hh:mm:ss ") + msg);
 
-                        // Picks the lowest free id. For example, with ids 1,2,3,5 the rows whose
-                        // next value is free are 3 and 5, so the result is min(4,6) = 4. ISNULL
-                        // gives 1 when the table is empty. An id missing below the current minimum
-                        // is never reused.
-                        dataTable = m_Conn.getData("SELECT ISNULL(min(아이디+1), 1) AS 아이디 FROM 바이오인증 WHERE(아이디 + 1) NOT IN(SELECT 아이디 FROM 바이오인증)");
+                            // Picks the lowest free id. For example, with ids 1,2,3,5 the rows whose
+                            // next value is free are 3 and 5, so the result is min(4,6) = 4. ISNULL
+                            // gives 1 when the table is empty. An id missing below the current minimum
+                            // is never reused.
+                            dataTable = m_Conn.getData("SELECT ISNULL(min(아이디+1), 1) AS 아이디 FROM 바이오인증 WHERE(아이디 + 1) NOT IN(SELECT 아이디 FROM 바이오인증)");
 
-                        date_time = System.DateTime.Now;
-                        ms = date_time.Millisecond;
-                        이벤트리스트.Rows.Add(DateTime.Now.ToString("yyyy-MM-dd hh:mm:ss ") + ms.ToString() + " 바이오스타 사용자 생성 시작 자동");
+                            date_time = System.DateTime.Now;
+                            ms = date_time.Millisecond;
+                            이벤트리스트.Rows.Add(DateTime.Now.ToString("yyyy-MM-dd hh:mm:ss ") + ms.ToString() + " 바이오스타 사용자 생성 시작 자동");
 
-                        이름박스.Text = args[2];
-                        휴대폰번호박스.Text = args[3];
+                            이름박스.Text = args[2];
+                            휴대폰번호박스.Text = args[3];
                         
-                        // args[1] selects the biometric type: "1" means fingerprint, and any other
-                        // value means face. The same value is stored in 인증구분 and used with the
-                        // phone number to find the row later.
-                        if(args[1].Equals("1"))
-                        {
-                            // The new user's access expiry is fixed at the end of 2030 here,
-                            // whatever the pickers show.
-                            if (CreateUserTask(dataTable.Rows[0][0].ToString(), args[2], args[3], "2030-12-31T23:59:59.00Z") == 1)
+                            // args[1] selects the biometric type: "1" means fingerprint, and any other
+                            // value means face. The same value is stored in 인증구분 and used with the
+                            // phone number to find the row later.
+                            if(args[1].Equals("1"))
                             {
-
-                                // This failure reply is overwritten by the fingerprint branch that
-                                // follows, because fingerprint registration still runs.
-                                tx = System.Text.Encoding.Default.GetBytes("회원등록|NOK|사용자 등록 실패");
-                            }
-
-                            if (RegisterFingerPrint(dataTable.Rows[0][0].ToString()) == 1)
-                            {
-                                if(m_Conn.executeQuery("INSERT INTO 바이오인증(매장코드, 아이디, 회원휴대폰번호, 인증구분) VALUES('" + EscapeSql(환경설정변수.getInstance().매장코드) + "', " + string.Format("'{0}', ", dataTable.Rows[0][0]) + "'"+ EscapeSql(args[3]) + "', '" + EscapeSql(args[1]) + "')", true))
+                                // The new user's access expiry is fixed at the end of 2030 here,
+                                // whatever the pickers show.
+                                if (CreateUserTask(dataTable.Rows[0][0].ToString(), args[2], args[3], "2030-12-31T23:59:59.00Z") == -1)
                                 {
-                                    tx = System.Text.Encoding.Default.GetBytes("회원등록|OK|" + args[3]);
+
+                                    // No user was made on the server, so no fingerprint is taken for it.
+                                    tx = System.Text.Encoding.Default.GetBytes("회원등록|NOK|사용자 등록 실패");
+                                }
+                                else if (RegisterFingerPrint(dataTable.Rows[0][0].ToString()) == 1)
+                                {
+                                    if(m_Conn.executeQuery("INSERT INTO 바이오인증(매장코드, 아이디, 회원휴대폰번호, 인증구분) VALUES('" + EscapeSql(환경설정변수.getInstance().매장코드) + "', " + string.Format("'{0}', ", dataTable.Rows[0][0]) + "'"+ EscapeSql(args[3]) + "', '" + EscapeSql(args[1]) + "')", true))
+                                    {
+                                        tx = System.Text.Encoding.Default.GetBytes("회원등록|OK|" + args[3]);
+                                    }
+                                    else
+                                    {
+                                        // If the database insert fails, the server user created above
+                                        // is deleted, so the server holds no user the table does not
+                                        // record.
+                                        DeleteUsers(dataTable.Rows[0][0].ToString());
+                                        tx = System.Text.Encoding.Default.GetBytes("회원등록|NOK|데이터베이스 저장 실패");
+                                    }
                                 }
                                 else
                                 {
-                                    // If the database insert fails, the server user created above
-                                    // is deleted, so the server holds no user the table does not
-                                    // record.
+                                    // If enrolment fails, the user created on the server is removed
+                                    // again with the same id.
                                     DeleteUsers(dataTable.Rows[0][0].ToString());
-                                    tx = System.Text.Encoding.Default.GetBytes("회원등록|NOK|데이터베이스 저장 실패");
+                                    tx = System.Text.Encoding.Default.GetBytes("회원등록|NOK|지문 등록 실패");
                                 }
                             }
                             else
-                            {
-                                // If enrolment fails, the user created on the server is removed
-                                // again with the same id.
-                                DeleteUsers(dataTable.Rows[0][0].ToString());
-                                tx = System.Text.Encoding.Default.GetBytes("회원등록|NOK|지문 등록 실패");
-                            }
-                        }
-                        else
-                        {
-                            date_time = System.DateTime.Now;
-                            ms = date_time.Millisecond;
-                            이벤트리스트.Rows.Add(DateTime.Now.ToString("yyyy-MM-dd hh:mm:ss ") + ms.ToString() + " 바이오스타 얼굴인식 시작 자동");
-                            // Passing true makes this call create a new user, while the change
-                            // path below passes false for an existing id. The face device is read
-                            // from 페이스등록디바이스.
-                            if (ScanAndRegisterVisualFace(dataTable.Rows[0][0].ToString(), 환경설정변수.getInstance().페이스등록디바이스, true) == 1)
                             {
                                 date_time = System.DateTime.Now;
                                 ms = date_time.Millisecond;
-                                이벤트리스트.Rows.Add(DateTime.Now.ToString("yyyy-MM-dd hh:mm:ss ") + ms.ToString() + " 데이터베이스에 사용자 추가 자동");
-                                if (m_Conn.executeQuery("INSERT INTO 바이오인증(매장코드, 아이디, 회원휴대폰번호, 인증구분) VALUES('" + EscapeSql(환경설정변수.getInstance().매장코드) + "', " + string.Format("'{0}', ", dataTable.Rows[0][0]) + "'" + EscapeSql(args[3]) + "', '" + EscapeSql(args[1]) + "')", true))
+                                이벤트리스트.Rows.Add(DateTime.Now.ToString("yyyy-MM-dd hh:mm:ss ") + ms.ToString() + " 바이오스타 얼굴인식 시작 자동");
+                                // Passing true makes this call create a new user, while the change
+                                // path below passes false for an existing id. The face device is read
+                                // from 페이스등록디바이스.
+                                if (ScanAndRegisterVisualFace(dataTable.Rows[0][0].ToString(), 환경설정변수.getInstance().페이스등록디바이스, true) == 1)
                                 {
-                                    tx = System.Text.Encoding.Default.GetBytes("회원등록|OK|" + args[3]);
+                                    date_time = System.DateTime.Now;
+                                    ms = date_time.Millisecond;
+                                    이벤트리스트.Rows.Add(DateTime.Now.ToString("yyyy-MM-dd hh:mm:ss ") + ms.ToString() + " 데이터베이스에 사용자 추가 자동");
+                                    if (m_Conn.executeQuery("INSERT INTO 바이오인증(매장코드, 아이디, 회원휴대폰번호, 인증구분) VALUES('" + EscapeSql(환경설정변수.getInstance().매장코드) + "', " + string.Format("'{0}', ", dataTable.Rows[0][0]) + "'" + EscapeSql(args[3]) + "', '" + EscapeSql(args[1]) + "')", true))
+                                    {
+                                        tx = System.Text.Encoding.Default.GetBytes("회원등록|OK|" + args[3]);
+                                    }
+                                    else
+                                    {
+                                        DeleteUsers(dataTable.Rows[0][0].ToString());
+                                        tx = System.Text.Encoding.Default.GetBytes("회원등록|NOK|데이터베이스 저장 실패");
+                                    }
                                 }
                                 else
                                 {
                                     DeleteUsers(dataTable.Rows[0][0].ToString());
-                                    tx = System.Text.Encoding.Default.GetBytes("회원등록|NOK|데이터베이스 저장 실패");
+                                    tx = System.Text.Encoding.Default.GetBytes("회원등록|NOK|페이스 등록 실패");
+                                }
+                            }
+                            break;
+                        case "기한연장":
+                            // The member is found by phone number, store code and biometric type
+                            // together. If no row matches, Rows[0] throws, and the catch after the
+                            // switch answers NOK.
+                            dataTable = m_Conn.getData("select * from 바이오인증 where 회원휴대폰번호 = '" + EscapeSql(args[2]) + "' AND 매장코드 = '" + EscapeSql(환경설정변수.getInstance().매장코드) + "' AND 인증구분 = '" + EscapeSql(args[1]) + "'");
+                            // args[3] is expected as "yyyy-MM-dd HH:mm:ss". It is rewritten as ISO
+                            // form, for example "2025-06-30 23:59:59" becomes
+                            // "2025-06-30T23:59:59.00Z". A value with no space throws on index 1.
+                            if (UpdateUser(dataTable.Rows[0]["아이디"].ToString(), args[3].Split(' ')[0] + "T" + args[3].Split(' ')[1] + ".00Z") == 1)
+                            {
+                                tx = System.Text.Encoding.Default.GetBytes("기한연장|OK|" + args[2]);
+                            }
+                            else
+                            {
+                                tx = System.Text.Encoding.Default.GetBytes("기한연장|NOK|기한연장 실패");
+                            }
+                            break;
+                        case "바이오인증변경":
+                            dataTable = m_Conn.getData("select * from 바이오인증 where 회원휴대폰번호 = '" + EscapeSql(args[2]) + "' AND 매장코드 = '" + EscapeSql(환경설정변수.getInstance().매장코드) + "' AND 인증구분 = '" + EscapeSql(args[1]) + "'");
+                            if (args[1].Equals("1"))
+                            {
+                                if(RegisterFingerPrint(dataTable.Rows[0]["아이디"].ToString()) == 1)
+                                {
+                                    tx = System.Text.Encoding.Default.GetBytes("바이오인증변경|OK|" + args[2]);
+                                }
+                                else
+                                {
+                                    tx = System.Text.Encoding.Default.GetBytes("바이오인증변경|NOK|바이오인증변경 실패");
                                 }
                             }
                             else
                             {
-                                DeleteUsers(dataTable.Rows[0][0].ToString());
-                                tx = System.Text.Encoding.Default.GetBytes("회원등록|NOK|페이스 등록 실패");
+                                if (ScanAndRegisterVisualFace(dataTable.Rows[0]["아이디"].ToString(), 환경설정변수.getInstance().페이스등록디바이스, false) == 1)
+                                {
+                                    tx = System.Text.Encoding.Default.GetBytes("바이오인증변경|OK|" + args[2]);
+                                }
+                                else
+                                {
+                                    tx = System.Text.Encoding.Default.GetBytes("바이오인증변경|NOK|바이오인증변경 실패");
+                                }
                             }
-                        }
-                        break;
-                    case "기한연장":
-                        // The member is found by phone number, store code and biometric type
-                        // together. If no row matches, Rows[0] throws, the outer catch clears
-                        // bConnected, no reply is sent, and the timer connects again.
-                        dataTable = m_Conn.getData("select * from 바이오인증 where 회원휴대폰번호 = '" + EscapeSql(args[2]) + "' AND 매장코드 = '" + EscapeSql(환경설정변수.getInstance().매장코드) + "' AND 인증구분 = '" + EscapeSql(args[1]) + "'");
-                        // args[3] is expected as "yyyy-MM-dd HH:mm:ss". It is rewritten as ISO
-                        // form, for example "2025-06-30 23:59:59" becomes
-                        // "2025-06-30T23:59:59.00Z". A value with no space throws on index 1.
-                        if (UpdateUser(dataTable.Rows[0]["아이디"].ToString(), args[3].Split(' ')[0] + "T" + args[3].Split(' ')[1] + ".00Z") == 1)
-                        {
-                            tx = System.Text.Encoding.Default.GetBytes("기한연장|OK|" + args[2]);
-                        }
-                        else
-                        {
-                            tx = System.Text.Encoding.Default.GetBytes("기한연장|NOK|기한연장 실패");
-                        }
-                        break;
-                    case "바이오인증변경":
-                        dataTable = m_Conn.getData("select * from 바이오인증 where 회원휴대폰번호 = '" + EscapeSql(args[2]) + "' AND 매장코드 = '" + EscapeSql(환경설정변수.getInstance().매장코드) + "' AND 인증구분 = '" + EscapeSql(args[1]) + "'");
-                        if (args[1].Equals("1"))
-                        {
-                            if(RegisterFingerPrint(dataTable.Rows[0]["아이디"].ToString()) == 1)
+                            break;
+                            case "회원삭제":
+                            dataTable = m_Conn.getData("select * from 바이오인증 where 회원휴대폰번호 = '" + EscapeSql(args[2]) + "' AND 매장코드 = '" + EscapeSql(환경설정변수.getInstance().매장코드) + "' AND 인증구분 = '" + EscapeSql(args[1]) + "'");
+                            // The database row is deleted only after the server delete reports 1, so a
+                            // failed server delete leaves the row for a retry.
+                            if (DeleteUsers(dataTable.Rows[0]["아이디"].ToString()) == 1)
                             {
-                                tx = System.Text.Encoding.Default.GetBytes("바이오인증변경|OK|" + args[2]);
+                                tx = System.Text.Encoding.Default.GetBytes("회원삭제|OK|" + args[2]);
+                                m_Conn.executeQuery("DELETE FROM 바이오인증 where 회원휴대폰번호 = '" + EscapeSql(args[2]) + "' AND 매장코드 = '" + EscapeSql(환경설정변수.getInstance().매장코드) + "' AND 인증구분 = '" + EscapeSql(args[1]) + "'", true);
                             }
                             else
                             {
-                                tx = System.Text.Encoding.Default.GetBytes("바이오인증변경|NOK|바이오인증변경 실패");
+                                tx = System.Text.Encoding.Default.GetBytes("회원삭제|NOK|회원삭제 실패");
                             }
-                        }
-                        else
-                        {
-                            if (ScanAndRegisterVisualFace(dataTable.Rows[0]["아이디"].ToString(), 환경설정변수.getInstance().페이스등록디바이스, false) == 1)
-                            {
-                                tx = System.Text.Encoding.Default.GetBytes("바이오인증변경|OK|" + args[2]);
-                            }
-                            else
-                            {
-                                tx = System.Text.Encoding.Default.GetBytes("바이오인증변경|NOK|바이오인증변경 실패");
-                            }
-                        }
-                        break;
-                        case "회원삭제":
-                        dataTable = m_Conn.getData("select * from 바이오인증 where 회원휴대폰번호 = '" + EscapeSql(args[2]) + "' AND 매장코드 = '" + EscapeSql(환경설정변수.getInstance().매장코드) + "' AND 인증구분 = '" + EscapeSql(args[1]) + "'");
-                        // The database row is deleted only after the server delete reports 1, so a
-                        // failed server delete leaves the row for a retry.
-                        if (DeleteUsers(dataTable.Rows[0]["아이디"].ToString()) == 1)
-                        {
-                            tx = System.Text.Encoding.Default.GetBytes("회원삭제|OK|" + args[2]);
-                            m_Conn.executeQuery("DELETE FROM 바이오인증 where 회원휴대폰번호 = '" + EscapeSql(args[2]) + "' AND 매장코드 = '" + EscapeSql(환경설정변수.getInstance().매장코드) + "' AND 인증구분 = '" + EscapeSql(args[1]) + "'", true);
-                        }
-                        else
-                        {
-                            tx = System.Text.Encoding.Default.GetBytes("회원삭제|NOK|회원삭제 실패");
-                        }
-                        break;
-                    default:
-                        // Unknown commands are echoed back with NOK so the kiosk can match the
-                        // reply to its request.
-                        tx = System.Text.Encoding.Default.GetBytes(args[0] + "|NOK|메시지 파싱 실패");
-                        break;
+                            break;
+                        default:
+                            // Unknown commands are echoed back with NOK so the kiosk can match the
+                            // reply to its request.
+                            tx = System.Text.Encoding.Default.GetBytes(args[0] + "|NOK|메시지 파싱 실패");
+                            break;
+                    }
+                }
+                catch (Exception)
+                {
+                    // A member the table does not hold, or a message with too few fields, throws above. It is
+                    // answered with NOK, and the next read is still queued on this connection.
+                    tx = System.Text.Encoding.Default.GetBytes(args[0] + "|NOK|" + args[0] + " 실패");
                 }
 
                 
@@ -464,11 +477,11 @@ namespace BSControl
                     return;
                 }
 
+                // Marked as connecting before the connect starts, so a connect that completes at once
+                // clears it, and the first tick does not begin a second connect.
+                bConnecting = true;
                 환경설정변수.getInstance().mTcpClient = new TcpClient();
                 환경설정변수.getInstance().mTcpClient.BeginConnect(SERVERIP, nPort, onCompleteConnect, 환경설정변수.getInstance().mTcpClient);
-                // Marked as connecting before the timer starts so the first tick does not begin a
-                // second connect.
-                bConnecting = true;
                 timer1.Start();
             }
             catch (Exception err)
@@ -679,6 +692,7 @@ namespace BSControl
             // The response is read as UTF-8 unless a byte order mark says otherwise, since
             // detection is set to true.
             var result = new StreamReader(resp.GetResponseStream(), System.Text.Encoding.GetEncoding("UTF-8"), true).ReadToEnd();
+            resp.Close();
 
             return result;
         }
@@ -746,6 +760,8 @@ namespace BSControl
 				Thread.Sleep(100);
 			}
 
+            // A socket from an earlier 연결 is closed before it is replaced.
+            socket?.close();
             socket = new BSWebSocket();
             socket.SetLoginData(환경설정변수.getInstance().서버접속아이디, 환경설정변수.getInstance().서버접속비번, m_Conn);
             socket.DataPassEvent += new BSWebSocket.DataPassEventHandler(this.DataRecevieEvent);
@@ -798,12 +814,14 @@ namespace BSControl
             }
             else
             {
-                DeleteUsers(선택된회원박스.Tag.ToString());
                 // The 인증구분 value comes from the combo box position: index 0 gives '1' for
                 // fingerprint and index 1 gives '2'. This must stay in step with the values the
-                // kiosk sends in args[1]. The database row is deleted even when the server delete
-                // fails.
-                m_Conn.executeQuery("DELETE FROM 바이오인증 where 아이디 = '" + EscapeSql(선택된회원박스.Tag.ToString()) + "' AND 매장코드 = '" + EscapeSql(환경설정변수.getInstance().매장코드) + "' "+ string.Format("AND 인증구분 = '{0}'",comboBox1.SelectedIndex + 1), true);
+                // kiosk sends in args[1]. The database row is deleted only when the server delete
+                // succeeds.
+                if (DeleteUsers(선택된회원박스.Tag.ToString()) == 1)
+                {
+                    m_Conn.executeQuery("DELETE FROM 바이오인증 where 아이디 = '" + EscapeSql(선택된회원박스.Tag.ToString()) + "' AND 매장코드 = '" + EscapeSql(환경설정변수.getInstance().매장코드) + "' "+ string.Format("AND 인증구분 = '{0}'",comboBox1.SelectedIndex + 1), true);
+                }
 
                 선택된회원박스.Tag = "";
                 선택된회원박스.Text = "";

@@ -10,16 +10,11 @@ namespace BSControl.Tests
     /// <summary>The kiosk program's side: a TCP server on 4501 that the agent connects to.</summary>
     public class KioskTests
     {
-        private static void Send(TcpClient kiosk, string command)
-        {
-            var bytes = Encoding.UTF8.GetBytes(command + "\n");
-            kiosk.GetStream().Write(bytes, 0, bytes.Length);
-        }
-
         private static string Ask(TcpClient kiosk, string command)
         {
-            Send(kiosk, command);
             var stream = kiosk.GetStream();
+            var bytes = Encoding.UTF8.GetBytes(command + "\n");
+            stream.Write(bytes, 0, bytes.Length);
             var answer = new byte[512];
             stream.ReadTimeout = 20000;
             return Encoding.UTF8.GetString(answer, 0, stream.Read(answer, 0, answer.Length));
@@ -102,10 +97,9 @@ namespace BSControl.Tests
             환경설정변수.getInstance().페이스등록디바이스 = "99";
             Assert.Equal("회원등록|NOK|페이스 등록 실패", Ask(kiosk, "회원등록|2|실패회원|010-3333-3333"));
 
-            // a member the table doesn't hold: no answer, the agent drops that connection and connects again
-            Send(kiosk, "기한연장|1|010-0000-9999|2031-12-31 23:59:59");
-            Assert.Equal("뭐지|NOK|메시지 파싱 실패", AskAgain("뭐지|1"));
-            Assert.Equal(0, kiosk.GetStream().Read(new byte[512], 0, 512));
+            // a member the table doesn't hold is answered NOK, and the same connection is read again
+            Assert.Equal("기한연장|NOK|기한연장 실패", Ask(kiosk, "기한연장|1|010-0000-9999|2031-12-31 23:59:59"));
+            Assert.Equal("뭐지|NOK|메시지 파싱 실패", Ask(kiosk, "뭐지|1"));
 
             kiosk.Close();
             Ui.Close(form);
