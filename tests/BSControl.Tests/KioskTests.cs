@@ -49,13 +49,6 @@ namespace BSControl.Tests
             Assert.False(listener.Pending());
 
             kiosk.Close();
-            Assert.Equal("X|NOK|메시지 파싱 실패", AskAgain("X"));
-            Ui.Close(form);
-        }
-
-        /// <summary>Takes the agent's next connection and asks on it.</summary>
-        private static string AskAgain(string command)
-        {
             // a connection made while the last one was still being polled may be dropped and made again
             string answer = null;
             for (int i = 0; i < 3 && answer == null; i++)
@@ -64,13 +57,14 @@ namespace BSControl.Tests
                 Assert.True(again.Wait(10000));
                 try
                 {
-                    answer = Ask(again.Result, command);
+                    answer = Ask(again.Result, "X");
                 }
                 catch (System.IO.IOException)
                 {
                 }
             }
-            return answer;
+            Assert.Equal("X|NOK|메시지 파싱 실패", answer);
+            Ui.Close(form);
         }
 
         [Fact]
