@@ -5,12 +5,9 @@ using System.IO;
 using System.Linq;
 using System.Net.Sockets;
 using System.Net.Http;
-using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Windows.Forms;
-using Microsoft.CSharp.RuntimeBinder;
 using Suprema;
-using Binder = Microsoft.CSharp.RuntimeBinder.Binder;
 
 namespace BSControl
 {
@@ -22,8 +19,7 @@ namespace BSControl
             try
             {
                 Thread.Sleep(1000);
-                Process[] processesByName = default(Process[]);
-                processesByName = Process.GetProcessesByName(Process.GetCurrentProcess().ProcessName.ToUpper());
+                Process[] processesByName = Process.GetProcessesByName(Process.GetCurrentProcess().ProcessName.ToUpper());
                 if (processesByName.Length > 1)
                 {
                     processesByName[0].Kill();
@@ -37,7 +33,7 @@ namespace BSControl
                         .ReadLines(Constants.cfgPath)
                         .Where(line => !string.IsNullOrWhiteSpace(line))
                         .Select(line => line.Split(new[] { '=' }, 2))
-                        .ToDictionary(parts => parts[0].TrimEnd(Array.Empty<char>()), parts => parts[1].TrimStart(Array.Empty<char>()));
+                        .ToDictionary(parts => parts[0].TrimEnd(), parts => parts[1].TrimStart());
 
                     환경설정변수.getInstance().매장코드 = dictionary["매장코드"];
                     환경설정변수.getInstance().서버아이피 = dictionary["서버아이피"];

@@ -1,7 +1,6 @@
 using System;
 using System.Net.Http;
 using Newtonsoft.Json;
-using StringContent = System.Net.Http.StringContent;
 
 using System.Threading.Tasks;
 using System.Windows.Forms;
@@ -9,21 +8,19 @@ using System.Windows.Forms;
 
 namespace BSControl
 {
-	public 	partial class Form1: Form
+	public partial class Form1 : Form
 	{
 		/// <summary>
 		/// Returns 1 when the face is captured and saved on the user, and -1 otherwise. Failures
 		/// are logged to 이벤트리스트.
 		/// </summary>
-		private async Task<int>
-		ScanVisualFace(string UserID, string deviceID, bool newUser = false)
+		private async Task<int> ScanVisualFace(string UserID, string deviceID, bool newUser = false)
         {
             HttpClient client = new HttpClient(new HttpClientHandler());
-            client.DefaultRequestHeaders.ExpectContinue = new System.Nullable<bool>(false);
+            client.DefaultRequestHeaders.ExpectContinue = false;
             client.DefaultRequestHeaders.ConnectionClose = true;
             client.DefaultRequestHeaders.Add("bs-session-id", socket.GetSessionID());
 			string url = string.Concat("https://", 환경설정변수.getInstance().서버아이피, "/api/devices/", deviceID, "/credentials/face?pose_sensitivity=0&nonBlock=true");
-			StringContent requestContent = new StringContent("", System.Text.Encoding.UTF8, "application/json");
 			HttpResponseMessage response = client.GetAsync(url).Result;
 			if (response.IsSuccessStatusCode)
 			{
@@ -37,22 +34,17 @@ namespace BSControl
 				string template_ex_ir = responseBody.credentials.faces[0].templates[1].template_ex_ir;
 				string flag = responseBody.credentials.faces[0].flag;
 				// Passes through the registration result, so a failed save also returns -1.
-				return (RegisterVisualFaceToUser(UserID, template_ex_normalized_image, template_ex, template_ex_ir, flag, newUser));
+				return RegisterVisualFaceToUser(UserID, template_ex_normalized_image, template_ex, template_ex_ir, flag, newUser);
 			} 
 			else
 			{
-				이벤트리스트.Rows.Add(new object[] {
-					"Scan VISUAL FACE Failed."
-				});
-				이벤트리스트.Rows.Add(new object[] {
-					response.ToString()
-				});
-				return (-1);
+				이벤트리스트.Rows.Add("Scan VISUAL FACE Failed.");
+				이벤트리스트.Rows.Add(response.ToString());
+				return -1;
 			}
 		}
 
-		private int 
-		RegisterVisualFaceToUser(string UserID, string template_ex_normalized_image, string template_ex, string template_ex_ir, string flag, bool newUser = false)
+		private int RegisterVisualFaceToUser(string UserID, string template_ex_normalized_image, string template_ex, string template_ex_ir, string flag, bool newUser = false)
 		{
 			// With no session, nothing is sent and nothing is logged.
 			if (socket.GetSessionID() == null)
@@ -60,7 +52,7 @@ namespace BSControl
 				return -1;
 			}
 			HttpClient client = new HttpClient(new HttpClientHandler());
-			client.DefaultRequestHeaders.ExpectContinue = new System.Nullable<bool>(false);
+			client.DefaultRequestHeaders.ExpectContinue = false;
 			client.DefaultRequestHeaders.ConnectionClose = true;
 			client.DefaultRequestHeaders.Add("bs-session-id", socket.GetSessionID());
 			// The user is created before the PUT so the face is saved on an existing record.
@@ -79,13 +71,11 @@ namespace BSControl
 			HttpResponseMessage response = client.PutAsync(url, requestContent).Result;
 			if (response.IsSuccessStatusCode)
 			{
-				return (1);
+				return 1;
 			} 
-			이벤트리스트.Rows.Add(new object[] { "Failed to Register VISUAL FACE to User(" + UserID + ")" });
-			이벤트리스트.Rows.Add(new object[] {
-				response.ToString()
-			});
-			return (-1);
+			이벤트리스트.Rows.Add("Failed to Register VISUAL FACE to User(" + UserID + ")");
+			이벤트리스트.Rows.Add(response.ToString());
+			return -1;
 		}
 
 	}

@@ -1,4 +1,3 @@
-using Microsoft.CSharp.RuntimeBinder;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -6,7 +5,6 @@ using System.Drawing;
 using System.IO;
 using System.Reflection;
 using System.Windows.Forms;
-using Binder = Microsoft.CSharp.RuntimeBinder.Binder;
 
 namespace BSControl
 {
@@ -133,7 +131,6 @@ namespace BSControl
 
         private void Form_Load(object sender, EventArgs e)
         {
-            return;
         }
 
         protected override void Dispose(bool disposing)
