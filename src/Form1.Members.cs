@@ -120,7 +120,7 @@ namespace BSControl
             UFS_STATUS ufs_status = _scanner.CaptureSingleImage();
             if (ufs_status == UFS_STATUS.OK)
             {
-                return ExtractWsqBufferToFileSuprema(UserID);
+                return ExtractTemplateToUserSuprema(UserID);
             }
             else
             {
@@ -140,7 +140,7 @@ namespace BSControl
                 return sr.ReadToEnd();
         }
 
-        private int ExtractWsqBufferToFileSuprema(string UserID)
+        private int ExtractTemplateToUserSuprema(string UserID)
         {
             // The buffer always has the full MAX_TEMPLATE_SIZE length, and all of it is
             // Base64-encoded, not just templateSize bytes.
@@ -177,9 +177,6 @@ namespace BSControl
             // The event is subscribed only after Init succeeds. Connecting or removing a scanner
             // later re-runs the selection of the first scanner.
             _mScannerManager.ScannerEvent += ScannerEvent;
-
-
-            int nScannerCount = _mScannerManager.Scanners.Count;
 
             UpdateScannerListSuprema();
         }

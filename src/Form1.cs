@@ -46,7 +46,7 @@ namespace BSControl
 
         //TCP 서버와 클라이언트 변수 선언
         private byte[] mRx;
-        private int nPort = 4501;
+        private int nPort = 환경설정변수.getInstance().KIOSKTCP포트;
         private bool bConnected = false;
         private bool bConnecting = false;
         private System.Timers.Timer timer1 = new System.Timers.Timer();
@@ -269,8 +269,8 @@ namespace BSControl
 
                 // CR and LF are stripped before splitting, so a trailing newline does not end up
                 // inside the last field.
-                var sparam1 = msg.Replace("\r", "").Replace("\n", "");
-                string[] args = sparam1.Split('|');
+                var line = msg.Replace("\r", "").Replace("\n", "");
+                string[] args = line.Split('|');
 
                 이벤트리스트.Rows.Add(DateTime.Now.ToString("yyyy-MM-dd hh:mm:ss ") + ms.ToString() + " 바이오스타 사용자 생성 시작 자동");
 
