@@ -81,6 +81,7 @@ namespace BSControl
                     {
                         Form1 form = new Form1();
                         form.ShowDialog();
+                        form.Dispose();
                     }
                 }
             }

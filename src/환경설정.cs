@@ -75,7 +75,7 @@ namespace BSControl
                 writer.WriteLine("{0} = {1}", "프로그램종류", 프로그램종류콤보.SelectedIndex);
 
                 writer.WriteLine("{0} = {1}", "페이스등록디바이스", 디바이스박스.Text);
-                writer.WriteLine("{0} = {1}", "디바이스리스트", 디바이스리스트박스.Text.Replace("\r\n", "|"));
+                writer.WriteLine("{0} = {1}", "디바이스리스트", 디바이스리스트박스.Text.Replace(Environment.NewLine, "|"));
 
                 환경설정변수.getInstance().매장코드 = 매장코드박스.Text;
                 환경설정변수.getInstance().서버아이피 = 서버아이피박스.Text;
@@ -96,7 +96,7 @@ namespace BSControl
 
                 if (디바이스리스트박스.Text.Length > 0)
                 {
-                    var list = 디바이스리스트박스.Text.Replace("\r\n", "|").Split(new[] { '|' });
+                    var list = 디바이스리스트박스.Text.Replace(Environment.NewLine, "|").Split(new[] { '|' });
 
                     환경설정변수.getInstance().디바이스리스트 = new string[list.Length];
                     환경설정변수.getInstance().게이트리스트 = new string[list.Length];

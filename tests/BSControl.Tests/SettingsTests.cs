@@ -25,7 +25,7 @@ namespace BSControl.Tests
             Set(dialog, "서버접속비번박스", "admin123");
             Set(dialog, "DB접속아이디박스", "sa");
             Set(dialog, "DB접속비번박스", "dbpass");
-            Set(dialog, "디바이스리스트박스", "1, 1, 10.0.0.1, 0\r\n2, 2, 10.0.0.2, 1");
+            Set(dialog, "디바이스리스트박스", "1, 1, 10.0.0.1, 0" + Environment.NewLine + "2, 2, 10.0.0.2, 1");
             dialog.Invoke(new Action(() => Ui.Get<ComboBox>(dialog, "프로그램종류콤보").SelectedIndex = 1));
             dialog.Invoke(new Action(Ui.Get<Button>(dialog, "확인버튼").PerformClick));
 
@@ -42,6 +42,7 @@ namespace BSControl.Tests
             Thread.Sleep(2000);
             form.Invoke(new Action(form.Close));
             Assert.True(main.Join(10000));
+            Assert.True(form.IsDisposed);
         }
 
         [Fact]
